@@ -1,0 +1,55 @@
+using System;
+using System.Net;
+using System.Collections.Specialized;
+
+namespace DesktopMeadow {
+	/// <summary>
+	/// Sends user letters through a web form and fetches delivered letters as text.
+	/// </summary>
+	class PostalSystem {
+		public class LetterCell {
+			public string Timestamp { get; set; }
+			public string LetterContent { get; set; }
+			public string Deliverable { get; set; }
+		}
+
+		public static bool SendText(string text) {
+			try {
+				WebClient client = new WebClient();
+				var reqparm = new NameValueCollection();
+				// Field name must match the form's field for the entry to be recorded.
+				reqparm.Add("entry.510653889", text);
+				reqparm.Add("pageHistory", "0");
+
+				//===============
+				//Change out the key for your google form!
+				//===============
+				Uri url = new Uri("https://docs.google.com/forms/d/YOUR_GOOGLE_FORM_ID/formResponse");
+				client.UploadValues(url, "POST", reqparm);
+			} catch {
+				return false;
+			}
+
+			return true;
+		}
+
+		public static string GetLetter() {
+			WebClient client = new WebClient();
+			client.Headers.Add(
+				"User-Agent",
+				"Mozilla/5.0 (Windows NT 6.2; WOW64; rv:22.0) Gecko/20100101 Firefox/22.0"
+			);
+			client.Headers.Add("DNT", "1");
+			client.Headers.Add("Accept", "text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8");
+			client.Headers.Add("Accept-Encoding", "deflate");
+			client.Headers.Add("Accept-Language", "en-US,en;q=0.5");
+			try {
+				return client.DownloadString("https://meadow-letters.example/getletter");
+			} catch {
+				// On failure the apology text is returned as the letter, so callers always get a
+				// string to display.
+				return "Shoot and darn - your postal bird is having trouble connecting to the network! Check if your computer's connected to the internet. \nIf it is... we might be having some server trouble. Hang in there!\n\n-The Management";
+			}
+		}
+	}
+}

@@ -1,0 +1,31 @@
+using System;
+using AutoUpdaterDotNET;
+using DesktopMeadow.PlatformSpecifics.XPF;
+
+namespace DesktopMeadow {
+#if WINDOWS
+	using DesktopMeadow;
+	using PlatformSpecifics.XPF;
+#endif
+	public static class Program {
+		[STAThread]
+		static void Main() {
+			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(MyHandler);
+
+			AutoUpdater.Synchronous = true;
+			AutoUpdater.Start("https://raw.githubusercontent.com/example-studio/DesktopMeadowUpdate/master/UpdateInfo.xml");
+
+			RunOnStartup.Startup.CheckRunOnStartup();
+
+			using (var game = new Game1()) {
+				game.Run();
+			}
+		}
+
+		private static void MyHandler(object sender, UnhandledExceptionEventArgs args) {
+			Exception e = (Exception)args.ExceptionObject;
+
+			Alert.ShowTerminalError("BUG HIT! Report to Robin!", "Exception caught : \n" + e.Message + "\n\nRuntime terminating: " + args.IsTerminating);
+		}
+	}
+}
