@@ -13,8 +13,8 @@ using MonoGame.Extended;
 using Color = Microsoft.Xna.Framework.Color;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;
 
-using DesktopMeadow.PlatformSpecifics;
-using DesktopMeadow.PlatformSpecifics.XPF;
+using XPFWindow = DesktopMeadow.PlatformSpecifics.XPFWindow;
+using static DesktopMeadow.PlatformSpecifics.XPF;
 using OverlayWindow;
 
 namespace DesktopMeadow {
@@ -208,6 +208,14 @@ namespace DesktopMeadow {
 				// Clamped between the shown position and 8 pixels above the bottom so a sliver
 				// stays visible.
 				lowerLeftMenuY = Math.Min(Math.Max(lowerLeftMenuY, buttonTop), monitorArea.Height - 8);
+
+				// The dialogs block until closed, so they open off the game thread.
+				if (Button(new Rectangle(buttonPadding, (int)lowerLeftMenuY, buttonWidth, buttonHeight), sendIconSrcRect)) {
+					new Thread(ExtraForms.ShowLetterWrite).Start();
+				}
+				if (Button(new Rectangle(buttonPadding * 3 + buttonWidth, (int)lowerLeftMenuY, buttonWidth, buttonHeight), settingsIconSrcRect)) {
+					new Thread(ExtraForms.ShowSettings).Start();
+				}
 			}
 
 			Windows.RefreshWindowList();

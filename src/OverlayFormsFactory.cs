@@ -46,7 +46,7 @@ public class ExtraForms
         dummyFormMainThread.BringToFront();
         dummyFormMainThread.TopMost = true;
 
-        string thisExeDir = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule!.FileName!)! + "\\FormContent\\";
+        string thisExeDir = PlatformSpecifics.XPF.Paths.GetPathToFileInAssembly("FormContent") + Path.DirectorySeparatorChar;
 
         string firstRunImagePath = thisExeDir + "FirstWindowScrollable4_NewMenu.png";
         if (File.Exists(firstRunImagePath))
@@ -137,6 +137,11 @@ public class ExtraForms
     public static void SelectResourcePack()
     {
         instance.uiThreadHead.SelectResourcePack();
+    }
+
+    public static void ShowSettings()
+    {
+        instance.uiThreadHead.ShowSettings();
     }
     #endregion
 }
@@ -276,6 +281,17 @@ public class UIThreadForm : Form
 
             openResourcePackDialog.Dispose(); openResourcePackDialog = null;
         }
+    }
+
+    public void ShowSettings()
+    {
+        if (InvokeRequired)
+        {
+            this.Invoke(new MethodInvoker(ShowSettings));
+            return;
+        }
+
+        new SettingsForm();
     }
     private void LetterWriteClosedEvent(object? sender, EventArgs args)
     {

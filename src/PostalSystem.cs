@@ -22,9 +22,9 @@ namespace DesktopMeadow {
 				reqparm.Add("pageHistory", "0");
 
 				//===============
-				//Change out the key for your google form!
+				//The form's address is the LetterFormUrl setting in App.config!
 				//===============
-				Uri url = new Uri("https://docs.google.com/forms/d/YOUR_GOOGLE_FORM_ID/formResponse");
+				Uri url = new Uri(System.Configuration.ConfigurationManager.AppSettings["LetterFormUrl"]);
 				client.UploadValues(url, "POST", reqparm);
 			} catch {
 				return false;
@@ -44,7 +44,7 @@ namespace DesktopMeadow {
 			client.Headers.Add("Accept-Encoding", "deflate");
 			client.Headers.Add("Accept-Language", "en-US,en;q=0.5");
 			try {
-				return client.DownloadString("https://meadow-letters.example/getletter");
+				return client.DownloadString(System.Configuration.ConfigurationManager.AppSettings["LetterUrl"]);
 			} catch {
 				// On failure the apology text is returned as the letter, so callers always get a
 				// string to display.

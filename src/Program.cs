@@ -1,6 +1,6 @@
 using System;
 using AutoUpdaterDotNET;
-using DesktopMeadow.PlatformSpecifics.XPF;
+using static DesktopMeadow.PlatformSpecifics.XPF;
 
 namespace DesktopMeadow {
 #if WINDOWS
@@ -13,7 +13,7 @@ namespace DesktopMeadow {
 			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(MyHandler);
 
 			AutoUpdater.Synchronous = true;
-			AutoUpdater.Start("https://raw.githubusercontent.com/example-studio/DesktopMeadowUpdate/master/UpdateInfo.xml");
+			AutoUpdater.Start(System.Configuration.ConfigurationManager.AppSettings["UpdateFeedUrl"]);
 
 			RunOnStartup.Startup.CheckRunOnStartup();
 

@@ -1,0 +1,7 @@
+namespace DesktopMeadow.PlatformSpecifics
+{
+    public interface IAlerts
+    {
+        void ShowTerminalError(string title, string message);
+    }
+}
