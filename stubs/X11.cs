@@ -52,6 +52,17 @@ internal static class X11
     [DllImport(libX11)] static extern int XGetWindowProperty(IntPtr display, IntPtr w, IntPtr property, IntPtr offset, IntPtr length, bool delete, IntPtr type,
         out IntPtr actualType, out int actualFormat, out IntPtr itemCount, out IntPtr bytesAfter, out IntPtr data);
 
+    [DllImport(libX11)] static extern int XChangeWindowAttributes(IntPtr display, IntPtr w, IntPtr valueMask, long[] attributes);
+
+    /// <summary>Asks the server to keep the window's contents (backing store: always).</summary>
+    public static void KeepContents(IntPtr display, IntPtr w)
+    {
+        const int CWBackingStore = 1 << 6, Always = 2;
+        var attributes = new long[14]; // XSetWindowAttributes; backing_store is at byte 40
+        attributes[5] = Always;
+        XChangeWindowAttributes(display, w, (IntPtr)CWBackingStore, attributes);
+    }
+
     /// <summary>The window's parent and its children, bottom of the stack first; false when it is gone.</summary>
     public static bool QueryTree(IntPtr display, IntPtr w, out IntPtr parent, out IntPtr[] children)
     {

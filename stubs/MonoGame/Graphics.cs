@@ -58,6 +58,7 @@ public class GraphicsDevice
 {
     internal Bitmap backBuffer;
     int[] pixels = new int[0];
+    IntPtr shapedWindow;
 
     internal void Resize(int width, int height)
     {
@@ -91,6 +92,14 @@ public class GraphicsDevice
         IntPtr display = X11.Display;
         if (display == IntPtr.Zero || !X11.QueryTree(display, form.Handle, out IntPtr window, out _))
             return;
+        if (window != shapedWindow)
+        {
+            // Kept by the server, so a growing shape shows the old pixels instead of asking the
+            // form to repaint from the toolkit's event threads.
+            X11.KeepContents(display, window);
+            X11.KeepContents(display, form.Handle);
+            shapedWindow = window;
+        }
 
         int width = backBuffer.Width, height = backBuffer.Height;
         if (pixels.Length != width * height)
