@@ -63,6 +63,18 @@ internal static class X11
         XChangeWindowAttributes(display, w, (IntPtr)CWBackingStore, attributes);
     }
 
+    [DllImport(libX11)] static extern bool XQueryPointer(IntPtr display, IntPtr w, out IntPtr root, out IntPtr child,
+        out int rootX, out int rootY, out int winX, out int winY, out uint mask);
+
+    /// <summary>Where the pointer is on the screen, and whether its left button is down.</summary>
+    public static bool QueryPointer(IntPtr display, out int x, out int y, out bool leftButton)
+    {
+        const uint Button1Mask = 1 << 8;
+        bool found = XQueryPointer(display, XDefaultRootWindow(display), out _, out _, out x, out y, out _, out _, out uint mask);
+        leftButton = (mask & Button1Mask) != 0;
+        return found;
+    }
+
     /// <summary>The window's parent and its children, bottom of the stack first; false when it is gone.</summary>
     public static bool QueryTree(IntPtr display, IntPtr w, out IntPtr parent, out IntPtr[] children)
     {

@@ -4,6 +4,7 @@ using System;
 using System.Diagnostics;
 using System.Net;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
@@ -15,17 +16,20 @@ public static class AutoUpdater
     /// <summary>When true, Start finishes the check before it returns.</summary>
     public static bool Synchronous;
 
+    /// <summary>Compares the feed's version with the calling program's.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public static void Start(string appCast)
     {
+        Assembly program = Assembly.GetCallingAssembly();
         if (Synchronous)
-            Check(appCast);
+            Check(appCast, program);
         else
-            new Thread(() => Check(appCast)) { IsBackground = true }.Start();
+            new Thread(() => Check(appCast, program)) { IsBackground = true }.Start();
     }
 
-    static void Check(string appCast)
+    static void Check(string appCast, Assembly program)
     {
-        Version latest, installed = Assembly.GetEntryAssembly().GetName().Version;
+        Version latest, installed = program.GetName().Version;
         string downloadUrl;
         try
         {

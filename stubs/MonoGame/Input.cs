@@ -1,6 +1,10 @@
 // Stand-in for MonoGame's mouse input (Microsoft.Xna.Framework.Input): like the engine's Windows
-// build, the state is the global mouse, its position relative to the game window.
+// build, the state is the global mouse, its position relative to the game window. Under X11 it is
+// asked of the X server, since Mono's Control.MousePosition and MouseButtons only follow the
+// pointer over Mono's own windows.
+using System;
 using System.Windows.Forms;
+using Stubs;
 
 namespace Microsoft.Xna.Framework.Input;
 
@@ -28,9 +32,12 @@ public static class Mouse
     public static MouseState GetState()
     {
         System.Drawing.Point position = Control.MousePosition;
+        bool left = (Control.MouseButtons & MouseButtons.Left) != 0;
+        IntPtr display = X11.Display;
+        if (display != IntPtr.Zero && X11.QueryPointer(display, out int x, out int y, out left))
+            position = new System.Drawing.Point(x, y);
         if (window != null)
             position = window.PointToClient(position);
-        return new MouseState(position.X, position.Y,
-            (Control.MouseButtons & MouseButtons.Left) != 0 ? ButtonState.Pressed : ButtonState.Released);
+        return new MouseState(position.X, position.Y, left ? ButtonState.Pressed : ButtonState.Released);
     }
 }

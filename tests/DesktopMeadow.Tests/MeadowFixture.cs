@@ -1,0 +1,223 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using DesktopMeadow.PlatformSpecifics;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DesktopMeadow.Tests;
+
+[CollectionDefinition("Meadow")]
+public class MeadowCollection : ICollectionFixture<MeadowFixture> { }
+
+/// <summary>Records what the program would show in an error box.</summary>
+public class RecordingAlerts : IAlerts
+{
+    public readonly List<string> Shown = new();
+
+    public void ShowTerminalError(string title, string message)
+    {
+        lock (Shown)
+            Shown.Add(title + ": " + message);
+    }
+}
+
+/// <summary>
+/// Starts the program as its Main does, in a fresh app-data folder, with the stand-in letter
+/// server serving a feed that names a newer version; answers every modal box it shows and
+/// records its texts. Disposing quits through the tray menu.
+/// </summary>
+public class MeadowFixture : IDisposable
+{
+    public static readonly RecordingAlerts Alerts = new();
+    public static string AppData;
+    public string UpdateOffer;
+    Thread program;
+    Exception ended;
+    Process server;
+
+    public MeadowFixture()
+    {
+        AppData = Path.Combine(Path.GetTempPath(), "meadow-tests-" + Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", AppData);
+        XPF.Alert = Alerts;
+        StartServer();
+        try
+        {
+            StartProgram();
+        }
+        catch
+        {
+            StopServer();
+            throw;
+        }
+    }
+
+    void StartProgram()
+    {
+        new Thread(Dialogs.Watch) { IsBackground = true }.Start();
+
+        program = new Thread(() =>
+        {
+            try { typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, null); }
+            catch (TargetInvocationException e) { ended = e.InnerException; }
+        });
+        program.SetApartmentState(ApartmentState.STA);
+        program.Start();
+        UpdateOffer = Dialogs.WaitFor("Update available");
+        Wait.Until(() => ended == null
+            ? ResourcePackLoader.instance?.natureSpritesheet != null && ExtraForms.instance != null
+            : throw new Exception("the program ended", ended));
+        Thread.Sleep(500);
+    }
+
+    public void StartServer()
+    {
+        string feed = Path.Combine(Path.GetTempPath(), "meadow-feed-" + Guid.NewGuid().ToString("N") + ".xml");
+        File.WriteAllText(feed, "<item><version>99.0.0.0</version><url>http://localhost:8765/new.zip</url></item>");
+        string script = Path.Combine(RepositoryRoot(), "stubs", "postal_server.py");
+        server = Process.Start(new ProcessStartInfo("python3", $"\"{script}\" --port 8765 --feed \"{feed}\"") { UseShellExecute = false });
+        Wait.Until(() =>
+        {
+            try { using var client = new TcpClient("localhost", 8765); return !server.HasExited; }
+            catch (SocketException) { return false; }
+        });
+    }
+
+    public void StopServer()
+    {
+        server.Kill();
+        server.WaitForExit();
+    }
+
+    static string RepositoryRoot()
+    {
+        var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+        while (!File.Exists(Path.Combine(dir.FullName, "stubs", "postal_server.py")))
+            dir = dir.Parent;
+        return dir.FullName;
+    }
+
+    /// <summary>A menu item of the tray menu, by its path of captions.</summary>
+    public static MenuItem TrayItem(params string[] captions)
+    {
+        var head = (UIThreadForm)Field(ExtraForms.instance, "uiThreadHead");
+        Menu menu = (ContextMenu)Field(head.taskbarMenuForm, "contextMenu");
+        foreach (string caption in captions)
+            menu = menu.MenuItems.Cast<MenuItem>().Single(item => item.Text == caption);
+        return (MenuItem)menu;
+    }
+
+    public static object Field(object owner, string name)
+    {
+        return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(owner);
+    }
+
+    public void Dispose()
+    {
+        Dialogs.Answer = "Yes";
+        new Thread(() => TrayItem("Quit Desktop Meadow").PerformClick()) { IsBackground = true }.Start();
+        bool quit = program.Join(TimeSpan.FromSeconds(20));
+        StopServer();
+        if (!quit)
+            throw new TimeoutException("the program did not quit from its tray menu");
+    }
+}
+
+public static class Wait
+{
+    public static void Until(Func<bool> condition, int seconds = 20)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (clock.Elapsed.TotalSeconds > seconds)
+                throw new TimeoutException("condition not met in " + seconds + " s");
+            Thread.Sleep(50);
+        }
+    }
+}
+
+/// <summary>
+/// Answers each modal box the program shows (the button named by Answer, else No, else OK, else
+/// closing it) and keeps its caption and texts. The letter writer is left to the test.
+/// </summary>
+public static class Dialogs
+{
+    public static string Answer = "No";
+    static readonly List<string> seen = new();
+    static readonly HashSet<Form> handled = new();
+
+    public static void Watch()
+    {
+        while (true)
+        {
+            Thread.Sleep(50);
+            Form[] forms;
+            try { forms = Application.OpenForms.Cast<Form>().ToArray(); }
+            catch (InvalidOperationException) { continue; }
+            foreach (Form form in forms)
+            {
+                if (!form.Visible || !form.Modal || form is LetterWriteForm || !handled.Add(form))
+                    continue;
+                form.BeginInvoke(new Action(() =>
+                {
+                    // A message box draws its text itself; Mono keeps it in this field.
+                    object message = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form);
+                    lock (seen)
+                        seen.Add(form.Text + "\n" + message + Texts(form));
+                    Button button = Controls(form).OfType<Button>()
+                        .FirstOrDefault(b => b.Text.Replace("&", "") == Answer)
+                        ?? Controls(form).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") is "No" or "OK");
+                    if (button != null)
+                        button.PerformClick();
+                    else
+                        form.Close();
+                }));
+            }
+        }
+    }
+
+    public static IEnumerable<Control> Controls(Control parent)
+    {
+        return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controls(c)));
+    }
+
+    static string Texts(Control parent) => string.Join("\n", Controls(parent).Select(c => c.Text));
+
+    /// <summary>The first box shown since the last wait whose caption or text holds the words.</summary>
+    public static string WaitFor(string words)
+    {
+        string found = null;
+        try
+        {
+            Wait.Until(() => (found = Find(words)) != null);
+        }
+        catch (TimeoutException)
+        {
+            lock (seen)
+                throw new TimeoutException($"no box with \"{words}\"; shown: {string.Join(" | ", seen)}");
+        }
+        return found;
+    }
+
+    static string Find(string words)
+    {
+        lock (seen)
+        {
+            int index = seen.FindIndex(s => s.Contains(words));
+            if (index < 0)
+                return null;
+            string found = seen[index];
+            seen.RemoveRange(0, index + 1);
+            return found;
+        }
+    }
+}

@@ -1,0 +1,47 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace DesktopMeadow.Tests;
+
+[Collection("Meadow")]
+public class ScheduleTests
+{
+    [Fact]
+    public void NextDeliveryIndexWrapsAfterTheLastHour()
+    {
+        Assert.Equal(2, Scheduler.NextMailDeliveryIndexForHour(8));
+        Assert.Equal(0, Scheduler.NextMailDeliveryIndexForHour(23));
+        Assert.Equal(0, Scheduler.NextMailDeliveryIndexForHour(2));
+    }
+
+    [Fact]
+    public void DutiesTriggerOnceInADeliveryHourMoveToTheNextSlotAndCountANewDay()
+    {
+        int[] deliveries = Scheduler.scheduledDeliveries;
+        int[] now = deliveries.ToArray();
+        now[0] = DateTime.Now.Hour;
+        now[1] = (DateTime.Now.Hour + 12) % 24;
+        Scheduler.scheduledDeliveries = now;
+        SaveData.SetVal(SaveData.LastOpenedDate, DateTime.Now.AddDays(-1));
+        long days = SaveData.CheckVal<long>(SaveData.UniqueDaysRun);
+        try
+        {
+            var poll = new SchedulePoll { tasksData = new SchedulePoll.Tasks() };
+
+            poll.UpdateDuties();
+            Assert.True(poll.tasksData.LetterDeliveryTrigger());
+            Assert.False(poll.tasksData.LetterDeliveryTrigger());
+            Assert.Equal(1, poll.tasksData.nextScheduledDeliveryIndex);
+            Assert.Equal(days + 1, SaveData.CheckVal<long>(SaveData.UniqueDaysRun));
+
+            poll.UpdateDuties();
+            Assert.False(poll.tasksData.LetterDeliveryTrigger());
+            Assert.Equal(days + 1, SaveData.CheckVal<long>(SaveData.UniqueDaysRun));
+        }
+        finally
+        {
+            Scheduler.scheduledDeliveries = deliveries;
+        }
+    }
+}

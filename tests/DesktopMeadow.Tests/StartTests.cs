@@ -1,0 +1,50 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Xunit;
+
+namespace DesktopMeadow.Tests;
+
+[Collection("Meadow")]
+public class StartTests
+{
+    readonly MeadowFixture meadow;
+
+    public StartTests(MeadowFixture meadow) { this.meadow = meadow; }
+
+    [Fact]
+    public void StartOffersTheUpdateRunsAtLoginLoadsTheDefaultPackAndShowsTheFirstRunWindow()
+    {
+        Assert.Contains("A new version (99.0.0.0) is available", meadow.UpdateOffer);
+
+        string program = typeof(Program).Assembly.Location;
+        using (RegistryKey run = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
+            Assert.Equal(program, run.GetValue("DesktopMeadow"));
+
+        Assert.True(File.Exists(Game1.defaultPackPath));
+        Assert.Equal(Game1.defaultPackPath, SaveData.CheckVal<string>(SaveData.LastLoadedResourcePack));
+        Assert.True(SaveData.CheckVal<bool>(SaveData.HasShownFirstRunWindow));
+        Form help = Application.OpenForms.Cast<Form>().OfType<StartupHelpForm>().Single();
+        Assert.Equal(3, Dialogs.Controls(help).OfType<Button>().Count());
+        Assert.Empty(MeadowFixture.Alerts.Shown);
+    }
+
+    [Fact]
+    public void QuitFromTheTrayAsksFirst()
+    {
+        MeadowFixture.TrayItem("Quit Desktop Meadow").PerformClick();
+
+        Assert.Contains("Would you like to quit", Dialogs.WaitFor("Would you like to quit"));
+        Assert.NotNull(Game1.instance);
+    }
+
+    [Fact]
+    public void TrayShowsTheDeliverySchedule()
+    {
+        MeadowFixture.TrayItem("View bird delivery schedule").PerformClick();
+
+        Assert.Contains(Scheduler.scheduledDeliveriesText, Dialogs.WaitFor("BIRD DELIVERY SCHEDULE"));
+        Dialogs.WaitFor("Send your own letter!");
+    }
+}
