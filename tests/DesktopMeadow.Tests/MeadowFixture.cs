@@ -78,6 +78,8 @@ public class MeadowFixture : IDisposable
         Thread.Sleep(500);
     }
 
+    public bool Running => program.IsAlive;
+
     public void StartServer()
     {
         string feed = Path.Combine(Path.GetTempPath(), "meadow-feed-" + Guid.NewGuid().ToString("N") + ".xml");

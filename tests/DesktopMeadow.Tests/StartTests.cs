@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Xunit;
@@ -36,7 +37,8 @@ public class StartTests
         MeadowFixture.TrayItem("Quit Desktop Meadow").PerformClick();
 
         Assert.Contains("Would you like to quit", Dialogs.WaitFor("Would you like to quit"));
-        Assert.NotNull(Game1.instance);
+        Thread.Sleep(500);
+        Assert.True(meadow.Running);
     }
 
     [Fact]
