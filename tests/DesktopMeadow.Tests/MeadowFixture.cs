@@ -204,8 +204,9 @@ public static class Dialogs
         }
         catch (TimeoutException)
         {
+            string open = string.Join(" | ", Application.OpenForms.Cast<Form>().Select(f => $"{f.GetType().Name} '{f.Text}' visible {f.Visible} modal {f.Modal}"));
             lock (seen)
-                throw new TimeoutException($"no box with \"{words}\"; shown: {string.Join(" | ", seen)}");
+                throw new TimeoutException($"no box with \"{words}\"; shown: {string.Join(" | ", seen)}; open: {open}; alerts: {string.Join(" | ", MeadowFixture.Alerts.Shown)}");
         }
         return found;
     }
