@@ -154,8 +154,13 @@ public class Game : IDisposable
         if (exitRequested)
             return;
         Draw(gameTime);
-        graphicsDevice?.UpdateWindowShape(form);
-        form.Invalidate();
+        if (graphicsDevice == null)
+            return;
+        graphicsDevice.UpdateWindowShape(form);
+        // Drawn straight onto the window rather than through a repaint: under Mono a repaint
+        // clears the window's pending areas while the dialogs' thread may be adding to them.
+        using var g = form.CreateGraphics();
+        graphicsDevice.Present(form, g);
     }
 
     protected virtual void Initialize() => LoadContent();
@@ -175,7 +180,7 @@ public class Game : IDisposable
     {
         public GameForm()
         {
-            SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint | ControlStyles.OptimizedDoubleBuffer, true);
+            SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint | ControlStyles.Opaque, true);
         }
     }
 }

@@ -57,6 +57,7 @@ public class Texture2D
 public class GraphicsDevice
 {
     internal Bitmap backBuffer;
+    Bitmap frame;
     int[] pixels = new int[0];
     IntPtr shapedWindow;
 
@@ -72,13 +73,23 @@ public class GraphicsDevice
         g.Clear(System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B));
     }
 
-    /// <summary>Paints the form's background colour, then the back buffer stretched over the form.</summary>
-    internal void Present(Form form, System.Drawing.Graphics g)
+    /// <summary>
+    /// Shows the back buffer stretched over the form's background colour, composed off screen
+    /// first so the form never shows half a frame.
+    /// </summary>
+    internal void Present(Form form, System.Drawing.Graphics target)
     {
-        g.Clear(form.BackColor);
-        g.InterpolationMode = InterpolationMode.NearestNeighbor;
-        g.PixelOffsetMode = PixelOffsetMode.Half;
-        g.DrawImage(backBuffer, form.ClientRectangle);
+        Size size = form.ClientSize;
+        if (frame == null || frame.Size != size)
+            frame = new Bitmap(Math.Max(size.Width, 1), Math.Max(size.Height, 1), PixelFormat.Format32bppArgb);
+        using (var g = System.Drawing.Graphics.FromImage(frame))
+        {
+            g.Clear(form.BackColor);
+            g.InterpolationMode = InterpolationMode.NearestNeighbor;
+            g.PixelOffsetMode = PixelOffsetMode.Half;
+            g.DrawImage(backBuffer, new System.Drawing.Rectangle(0, 0, size.Width, size.Height));
+        }
+        target.DrawImageUnscaled(frame, 0, 0);
     }
 
     /// <summary>
