@@ -80,7 +80,6 @@ public class GraphicsDeviceManager
     public GraphicsDeviceManager(Game game)
     {
         this.game = game;
-        game.graphicsDeviceManager = this;
     }
 
     public int PreferredBackBufferWidth { get; set; } = 800;
@@ -101,7 +100,6 @@ public class GraphicsDeviceManager
 /// </summary>
 public class Game : IDisposable
 {
-    internal GraphicsDeviceManager graphicsDeviceManager;
     internal Graphics.GraphicsDevice graphicsDevice;
     readonly GameForm form = new();
     readonly Timer timer = new() { Interval = 16 };
