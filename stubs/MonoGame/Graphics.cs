@@ -16,7 +16,7 @@ namespace Microsoft.Xna.Framework.Graphics;
 public enum SpriteSortMode { Deferred }
 
 [Flags]
-public enum SpriteEffects { None = 0, FlipHorizontally = 1, FlipVertically = 2 }
+public enum SpriteEffects { None = 0, FlipHorizontally = 1 }
 
 public class BlendState
 {
@@ -173,11 +173,6 @@ public class SpriteBatch
         {
             g.TranslateTransform(source.Width, 0);
             g.ScaleTransform(-1, 1);
-        }
-        if ((effects & SpriteEffects.FlipVertically) != 0)
-        {
-            g.TranslateTransform(0, source.Height);
-            g.ScaleTransform(1, -1);
         }
         DrawTinted(texture, new System.Drawing.Rectangle(0, 0, source.Width, source.Height), source, color);
         g.Restore(state);
