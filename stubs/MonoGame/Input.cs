@@ -31,11 +31,18 @@ public static class Mouse
 
     public static MouseState GetState()
     {
-        System.Drawing.Point position = Control.MousePosition;
-        bool left = (Control.MouseButtons & MouseButtons.Left) != 0;
+        System.Drawing.Point position;
+        bool left;
         IntPtr display = X11.Display;
         if (display != IntPtr.Zero && X11.QueryPointer(display, out int x, out int y, out left))
+        {
             position = new System.Drawing.Point(x, y);
+        }
+        else
+        {
+            position = Control.MousePosition;
+            left = (Control.MouseButtons & MouseButtons.Left) != 0;
+        }
         if (window != null)
             position = window.PointToClient(position);
         return new MouseState(position.X, position.Y, left ? ButtonState.Pressed : ButtonState.Released);
