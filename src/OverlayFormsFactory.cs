@@ -69,6 +69,8 @@ public class ExtraForms
             uiThreadHead.Focus();
             uiThreadHead.BringToFront();
             uiThreadHead.TopMost = true;
+            // The handle, made on this thread, has calls from other threads marshal onto it.
+            _ = uiThreadHead.Handle;
             // The constructor polls this flag, so uiThreadHead is assigned before it returns.
             lock (HasCreatedUIThreadHeadLock)
             {

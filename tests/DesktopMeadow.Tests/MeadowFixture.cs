@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using DesktopMeadow.PlatformSpecifics;
@@ -31,31 +32,38 @@ public class RecordingAlerts : IAlerts
 
 /// <summary>
 /// Starts the program as its Main does, in a fresh app-data folder, with the stand-in letter
-/// server serving a feed that names a newer version; answers every modal box it shows and
-/// records its texts. Disposing quits through the tray menu.
+/// server serving a feed that names the program's own version and a system tray (trayer) on the
+/// display; answers every modal box it shows and records its texts. Disposing quits through the
+/// tray menu.
 /// </summary>
 public class MeadowFixture : IDisposable
 {
     public static readonly RecordingAlerts Alerts = new();
     public static string AppData;
+    public static readonly string Version = typeof(Program).Assembly.GetName().Version.ToString();
     public string UpdateOffer;
     Thread program;
     Exception ended;
-    Process server;
+    Process server, tray;
+    readonly string feed = Path.Combine(Path.GetTempPath(), "meadow-feed-" + Guid.NewGuid().ToString("N") + ".xml");
 
     public MeadowFixture()
     {
         AppData = Path.Combine(Path.GetTempPath(), "meadow-tests-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", AppData);
         XPF.Alert = Alerts;
+        ServeFeed(Version);
         StartServer();
+        tray = Process.Start(new ProcessStartInfo("trayer") { UseShellExecute = false });
         try
         {
+            Wait.Until(() => Desktop.HasTray);
             StartProgram();
         }
         catch
         {
             StopServer();
+            tray.Kill();
             throw;
         }
     }
@@ -71,19 +79,23 @@ public class MeadowFixture : IDisposable
         });
         program.SetApartmentState(ApartmentState.STA);
         program.Start();
-        UpdateOffer = Dialogs.WaitFor("Update available");
         Wait.Until(() => ended == null
             ? ResourcePackLoader.instance?.natureSpritesheet != null && ExtraForms.instance != null
             : throw new Exception("the program ended", ended));
         Thread.Sleep(500);
+        UpdateOffer = Dialogs.Find("Update available");
     }
 
     public bool Running => program.IsAlive;
 
+    /// <summary>Has the update feed name this version; the server reads it at each request.</summary>
+    public void ServeFeed(string version)
+    {
+        File.WriteAllText(feed, $"<item><version>{version}</version><url>http://localhost:8765/new.zip</url></item>");
+    }
+
     public void StartServer()
     {
-        string feed = Path.Combine(Path.GetTempPath(), "meadow-feed-" + Guid.NewGuid().ToString("N") + ".xml");
-        File.WriteAllText(feed, "<item><version>99.0.0.0</version><url>http://localhost:8765/new.zip</url></item>");
         string script = Path.Combine(RepositoryRoot(), "stubs", "postal_server.py");
         server = Process.Start(new ProcessStartInfo("python3", $"\"{script}\" --port 8765 --feed \"{feed}\"") { UseShellExecute = false });
         Wait.Until(() =>
@@ -107,14 +119,18 @@ public class MeadowFixture : IDisposable
         return dir.FullName;
     }
 
-    /// <summary>A menu item of the tray menu, by its path of captions.</summary>
-    public static MenuItem TrayItem(params string[] captions)
+    /// <summary>
+    /// Clicks a tray menu item, by its path of captions, on the thread that owns the tray icon's
+    /// window (Mono's NotifyIcon keeps one), where a real click is dispatched.
+    /// </summary>
+    public static void ClickTray(params string[] captions)
     {
         var head = (UIThreadForm)Field(ExtraForms.instance, "uiThreadHead");
         Menu menu = (ContextMenu)Field(head.taskbarMenuForm, "contextMenu");
         foreach (string caption in captions)
             menu = menu.MenuItems.Cast<MenuItem>().Single(item => item.Text == caption);
-        return (MenuItem)menu;
+        var trayWindow = (Control)Field(Field(head.taskbarMenuForm, "notifyIcon"), "window");
+        trayWindow.BeginInvoke(new Action(((MenuItem)menu).PerformClick));
     }
 
     public static object Field(object owner, string name)
@@ -125,11 +141,35 @@ public class MeadowFixture : IDisposable
     public void Dispose()
     {
         Dialogs.Answer = "Yes";
-        new Thread(() => TrayItem("Quit Desktop Meadow").PerformClick()) { IsBackground = true }.Start();
+        ClickTray("Quit Desktop Meadow");
         bool quit = program.Join(TimeSpan.FromSeconds(20));
         StopServer();
+        tray.Kill();
         if (!quit)
             throw new TimeoutException("the program did not quit from its tray menu");
+    }
+}
+
+/// <summary>Asks the X server of the test display about what is on it.</summary>
+public static class Desktop
+{
+    const string libX11 = "libX11.so.6";
+    [DllImport(libX11)] static extern IntPtr XOpenDisplay(IntPtr name);
+    [DllImport(libX11)] static extern IntPtr XDefaultRootWindow(IntPtr display);
+    [DllImport(libX11)] static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
+    [DllImport(libX11)] static extern IntPtr XGetSelectionOwner(IntPtr display, IntPtr selection);
+    [DllImport(libX11)] static extern int XQueryTree(IntPtr display, IntPtr w, out IntPtr root, out IntPtr parent, out IntPtr children, out uint count);
+    [DllImport(libX11)] static extern int XFetchName(IntPtr display, IntPtr w, out IntPtr name);
+
+    static readonly IntPtr display = XOpenDisplay(IntPtr.Zero);
+
+    public static bool HasTray => XGetSelectionOwner(display, XInternAtom(display, "_NET_SYSTEM_TRAY_S0", false)) != IntPtr.Zero;
+
+    public static bool HasWindowNamed(string name)
+    {
+        XQueryTree(display, XDefaultRootWindow(display), out _, out _, out IntPtr windows, out uint count);
+        return Enumerable.Range(0, (int)count).Any(i =>
+            XFetchName(display, Marshal.ReadIntPtr(windows, i * IntPtr.Size), out IntPtr found) != 0 && Marshal.PtrToStringAnsi(found) == name);
     }
 }
 
@@ -211,7 +251,7 @@ public static class Dialogs
         return found;
     }
 
-    static string Find(string words)
+    public static string Find(string words)
     {
         lock (seen)
         {

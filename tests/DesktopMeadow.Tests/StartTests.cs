@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -15,9 +16,9 @@ public class StartTests
     public StartTests(MeadowFixture meadow) { this.meadow = meadow; }
 
     [Fact]
-    public void StartOffersTheUpdateRunsAtLoginLoadsTheDefaultPackAndShowsTheFirstRunWindow()
+    public void StartWithTheSameVersionOffersNoUpdateRunsAtLoginLoadsTheDefaultPackAndShowsTheFirstRunWindow()
     {
-        Assert.Contains("A new version (99.0.0.0) is available", meadow.UpdateOffer);
+        Assert.Null(meadow.UpdateOffer);
 
         string program = typeof(Program).Assembly.Location;
         using (RegistryKey run = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
@@ -32,9 +33,25 @@ public class StartTests
     }
 
     [Fact]
+    public void AStartWithANewerVersionInTheFeedOffersIt()
+    {
+        meadow.ServeFeed("99.0.0.0");
+        using Process second = Process.Start(new ProcessStartInfo("mono", $"\"{typeof(Program).Assembly.Location}\"") { UseShellExecute = false });
+        try
+        {
+            Wait.Until(() => Desktop.HasWindowNamed("Update available"));
+        }
+        finally
+        {
+            second.Kill();
+            meadow.ServeFeed(MeadowFixture.Version);
+        }
+    }
+
+    [Fact]
     public void QuitFromTheTrayAsksFirst()
     {
-        MeadowFixture.TrayItem("Quit Desktop Meadow").PerformClick();
+        MeadowFixture.ClickTray("Quit Desktop Meadow");
 
         Assert.Contains("Would you like to quit", Dialogs.WaitFor("Would you like to quit"));
         Thread.Sleep(500);
@@ -44,7 +61,7 @@ public class StartTests
     [Fact]
     public void TrayShowsTheDeliverySchedule()
     {
-        MeadowFixture.TrayItem("View bird delivery schedule").PerformClick();
+        MeadowFixture.ClickTray("View bird delivery schedule");
 
         Assert.Contains(Scheduler.scheduledDeliveriesText, Dialogs.WaitFor("BIRD DELIVERY SCHEDULE"));
         Dialogs.WaitFor("Send your own letter!");
