@@ -78,19 +78,19 @@ namespace DesktopMeadow {
 				switch (i) {
 					case 0:
 						newButton.Click += (s, e) => {
-							System.Diagnostics.Process.Start("https://patreon.com/example-creator");
+							PlatformSpecifics.XPF.Shell.Open("https://patreon.com/example-creator");
 						};
 					break;
 
 					case 1:
 						newButton.Click += (s, e) => {
-							System.Diagnostics.Process.Start("http://meadow-links.example/DiscordRedirect");
+							PlatformSpecifics.XPF.Shell.Open("http://meadow-links.example/DiscordRedirect");
 						};
 					break;
 
 					case 2:
 						newButton.Click += (s, e) => {
-							System.Diagnostics.Process.Start("http://twitter.com/example_creator");
+							PlatformSpecifics.XPF.Shell.Open("http://twitter.com/example_creator");
 						};
 					break;
 				}

@@ -29,7 +29,7 @@ namespace DesktopMeadow {
 					new MenuItem("Uninstall the Desktop Meadow", (a, b) => {
 						// Opens the folder that holds the assembly so the user can delete it by
 						// hand.
-						System.Diagnostics.Process.Start(
+						PlatformSpecifics.XPF.Shell.Open(
 							PlatformSpecifics.XPF.Paths.GetPathToFileInAssembly("")
 						);
 

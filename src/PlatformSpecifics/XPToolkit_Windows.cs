@@ -13,6 +13,7 @@ namespace DesktopMeadow.PlatformSpecifics
         public static IProgramPaths Paths;
         public static IAlerts Alert;
         public static IWindows Windows;
+        public static IShell Shell;
 
         /// <summary>
         /// Windows is created here, which also starts the background window enumeration thread on
@@ -23,6 +24,7 @@ namespace DesktopMeadow.PlatformSpecifics
             Paths = new ProgramPaths();
             Alert = new Alerts();
             Windows = new Windows();
+            Shell = new Shell();
         }
     }
 

@@ -46,6 +46,8 @@ public static class AutoUpdater
             return;
         if (MessageBox.Show($"A new version ({latest}) is available; you are using version {installed}. Download it now?",
                 "Update available", MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
-            Process.Start(downloadUrl);
+            Process.Start(Environment.OSVersion.Platform == PlatformID.Unix
+                ? new ProcessStartInfo("xdg-open", "\"" + downloadUrl + "\"") { UseShellExecute = false }
+                : new ProcessStartInfo(downloadUrl));
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -56,6 +57,31 @@ public class StartTests
         Assert.Contains("Would you like to quit", Dialogs.WaitFor("Would you like to quit"));
         Thread.Sleep(500);
         Assert.True(meadow.Running);
+    }
+
+    [Fact]
+    public void UninstallFromTheTrayOpensTheInstallFolderAndSaysWhatToDo()
+    {
+        string bin = Path.Combine(MeadowFixture.AppData, "bin"), opened = Path.Combine(bin, "opened");
+        Directory.CreateDirectory(bin);
+        File.WriteAllText(Path.Combine(bin, "xdg-open"), $"#!/bin/sh\necho \"$1\" > \"{opened}\"\n");
+        Process.Start("chmod", $"+x \"{bin}/xdg-open\"").WaitForExit();
+        string path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+        try
+        {
+            MeadowFixture.ClickTray("Advanced", "Uninstall the Desktop Meadow");
+
+            Dialogs.WaitFor("If you're having trouble uninstalling, quit the Meadow and delete this folder!");
+            Wait.Until(() => File.Exists(opened) && File.ReadAllText(opened).EndsWith("\n"));
+            Assert.Equal(PlatformSpecifics.XPF.Paths.GetPathToFileInAssembly("") + "\n", File.ReadAllText(opened));
+            Thread.Sleep(500);
+            Assert.True(meadow.Running);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
     }
 
     [Fact]

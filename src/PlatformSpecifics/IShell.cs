@@ -1,0 +1,7 @@
+namespace DesktopMeadow.PlatformSpecifics
+{
+    public interface IShell
+    {
+        void Open(string pathOrLink);
+    }
+}
