@@ -9,6 +9,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using DesktopMeadow.PlatformSpecifics;
+using Stubs;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -150,26 +151,18 @@ public class MeadowFixture : IDisposable
     }
 }
 
-/// <summary>Asks the X server of the test display about what is on it.</summary>
+/// <summary>Asks the X server of the test display about what is on it, through the stand-ins' libX11 calls.</summary>
 public static class Desktop
 {
-    const string libX11 = "libX11.so.6";
-    [DllImport(libX11)] static extern IntPtr XOpenDisplay(IntPtr name);
-    [DllImport(libX11)] static extern IntPtr XDefaultRootWindow(IntPtr display);
-    [DllImport(libX11)] static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
-    [DllImport(libX11)] static extern IntPtr XGetSelectionOwner(IntPtr display, IntPtr selection);
-    [DllImport(libX11)] static extern int XQueryTree(IntPtr display, IntPtr w, out IntPtr root, out IntPtr parent, out IntPtr children, out uint count);
-    [DllImport(libX11)] static extern int XFetchName(IntPtr display, IntPtr w, out IntPtr name);
+    [DllImport("libX11.so.6")] static extern IntPtr XGetSelectionOwner(IntPtr display, IntPtr selection);
+    [DllImport("libX11.so.6")] static extern int XFetchName(IntPtr display, IntPtr w, out IntPtr name);
 
-    static readonly IntPtr display = XOpenDisplay(IntPtr.Zero);
-
-    public static bool HasTray => XGetSelectionOwner(display, XInternAtom(display, "_NET_SYSTEM_TRAY_S0", false)) != IntPtr.Zero;
+    public static bool HasTray => XGetSelectionOwner(X11.Display, X11.XInternAtom(X11.Display, "_NET_SYSTEM_TRAY_S0", false)) != IntPtr.Zero;
 
     public static bool HasWindowNamed(string name)
     {
-        XQueryTree(display, XDefaultRootWindow(display), out _, out _, out IntPtr windows, out uint count);
-        return Enumerable.Range(0, (int)count).Any(i =>
-            XFetchName(display, Marshal.ReadIntPtr(windows, i * IntPtr.Size), out IntPtr found) != 0 && Marshal.PtrToStringAnsi(found) == name);
+        X11.QueryTree(X11.Display, X11.XDefaultRootWindow(X11.Display), out _, out IntPtr[] windows);
+        return windows.Any(w => XFetchName(X11.Display, w, out IntPtr found) != 0 && Marshal.PtrToStringAnsi(found) == name);
     }
 }
 
