@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 
 
@@ -81,7 +82,8 @@ namespace DesktopMeadow
         /// <summary>
         /// A missing key returns default(T). When the stored type differs, it tries
         /// Convert.ChangeType. For example, an Int64 value of 5 read as int gives 5. If conversion
-        /// fails, it shows a message and returns default(T).
+        /// fails, it shows a message and returns default(T). A JSON array read back from the file,
+        /// such as an unlock list, is converted by Json.NET.
         /// </summary>
         public T Check<T>(string key)
         {
@@ -98,7 +100,7 @@ namespace DesktopMeadow
                 {
                     try
                     {
-                        object newValue = Convert.ChangeType(saveData[key], typeof(T));
+                        object newValue = saveData[key] is JToken token ? token.ToObject<T>() : Convert.ChangeType(saveData[key], typeof(T));
                         return (T)newValue;
                     }
                     catch
@@ -116,7 +118,8 @@ namespace DesktopMeadow
         }
         /// <summary>
         /// When the key exists, the new value is converted to the type already stored, so the key
-        /// keeps its first type. For example, an int set on an Int64 key is stored as Int64.
+        /// keeps its first type. For example, an int set on an Int64 key is stored as Int64, and an
+        /// array set on a key read back from the file as a JSON array is stored as a JSON array.
         /// </summary>
         public void Set<T>(string key, T value)
         {
@@ -127,7 +130,7 @@ namespace DesktopMeadow
                     if (saveData.ContainsKey(key) && typeof(T) != saveData[key].GetType())
                     {
                         Type t = saveData[key].GetType();
-                        object newValue = Convert.ChangeType(value, t);
+                        object newValue = saveData[key] is JToken ? JToken.FromObject(value) : Convert.ChangeType(value, t);
                         saveData[key] = newValue;
                         return;
                     }

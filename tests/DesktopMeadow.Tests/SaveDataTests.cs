@@ -35,6 +35,7 @@ public class SaveDataTests
             Assert.True(File.Exists(file));
             save.Set<int>(SaveData.UniqueDaysRun, 5);
             save.Set<string>(SaveData.LastLoadedResourcePack, "pack.zip");
+            save.Set<int[]>(SaveData.BirdsUnlocked, new[] { 1, 2 });
             save.WriteDataToFile();
 
             var reloaded = new SaveData();
@@ -45,6 +46,9 @@ public class SaveDataTests
             Assert.Equal("pack.zip", reloaded.Check<string>(SaveData.LastLoadedResourcePack));
             Assert.Equal(DateTime.Today, reloaded.Check<DateTime>(SaveData.LastOpenedDate).Date);
             Assert.False(reloaded.Check<bool>("missing_B"));
+            Assert.Equal(new[] { 1, 2 }, reloaded.Check<int[]>(SaveData.BirdsUnlocked));
+            reloaded.Set<int[]>(SaveData.BirdsUnlocked, new[] { 1, 2, 3 });
+            Assert.Equal(new[] { 1, 2, 3 }, reloaded.Check<int[]>(SaveData.BirdsUnlocked));
         });
     }
 
