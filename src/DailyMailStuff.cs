@@ -142,8 +142,8 @@ namespace DesktopMeadow
             //delivery times
             DateTime dateTime = DateTime.Now;
             // A delivery fires when the current hour equals the expected hour, then the index
-            // moves to the next slot. An hour missed entirely, for example while the app was
-            // closed, is never caught up because the index does not advance.
+            // moves to the next slot. An hour missed entirely, for example while the computer
+            // slept, is not caught up: the index moves on to the next slot after the current hour.
             if (dateTime.Hour == Scheduler.scheduledDeliveries[tasksData.nextScheduledDeliveryIndex])
             {
                 tasksData.shouldDeliverNewLetter = true;
@@ -152,6 +152,10 @@ namespace DesktopMeadow
                 {
                     tasksData.nextScheduledDeliveryIndex = 0;
                 }
+            }
+            else
+            {
+                tasksData.nextScheduledDeliveryIndex = Scheduler.NextMailDeliveryIndexForHour(dateTime.Hour);
             }
 
             //add to daily statistic: days increment

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Xunit;
 
 namespace DesktopMeadow.Tests;
@@ -19,10 +18,8 @@ public class ScheduleTests
     public void DutiesTriggerOnceInADeliveryHourMoveToTheNextSlotAndCountANewDay()
     {
         int[] deliveries = Scheduler.scheduledDeliveries;
-        int[] now = deliveries.ToArray();
-        now[0] = DateTime.Now.Hour;
-        now[1] = (DateTime.Now.Hour + 12) % 24;
-        Scheduler.scheduledDeliveries = now;
+        int hour = DateTime.Now.Hour;
+        Scheduler.scheduledDeliveries = new[] { hour, hour + 12, hour + 13, hour + 14, hour + 15, hour + 16, hour + 17 };
         SaveData.SetVal(SaveData.LastOpenedDate, DateTime.Now.AddDays(-1));
         long days = SaveData.CheckVal<long>(SaveData.UniqueDaysRun);
         try
@@ -43,5 +40,17 @@ public class ScheduleTests
         {
             Scheduler.scheduledDeliveries = deliveries;
         }
+    }
+
+    [Fact]
+    public void AnHourSleptThroughMovesOnToTheNextSlotAfterNow()
+    {
+        int next = Scheduler.NextMailDeliveryIndexForHour(DateTime.Now.Hour);
+        var poll = new SchedulePoll { tasksData = new SchedulePoll.Tasks { nextScheduledDeliveryIndex = (next + 5) % 7 } };
+
+        poll.UpdateDuties();
+
+        Assert.False(poll.tasksData.LetterDeliveryTrigger());
+        Assert.Equal(next, poll.tasksData.nextScheduledDeliveryIndex);
     }
 }
