@@ -129,9 +129,9 @@ namespace DesktopMeadow
                 Marshal.Copy(fontBytes, 0, fontdata, fontStreamLength);
 
                 // The font data is copied into unmanaged memory because AddMemoryFont takes a
-                // pointer. The memory is freed right after the font is added.
+                // pointer. The memory stays allocated, since the static collection reads the font
+                // from it for the rest of the run.
                 formFonts.AddMemoryFont(fontdata, fontStreamLength);
-                Marshal.FreeCoTaskMem(fontdata);
 
                 // The family name must match the name stored inside the TTF, not the file name, or
                 // the FontFamily lookup fails.
