@@ -183,10 +183,8 @@ public class UIThreadForm : Form
             this.Invoke(new ShowLetterDelegate(ShowLetter), new object[] { s });
             return;
         }
-        new LetterReadForm(s)
-        {
-            Owner = this
-        }.ShowDialog();
+        using (var letter = new LetterReadForm(s) { Owner = this })
+            letter.ShowDialog();
     }
     public void ShowLetterWrite()
     {
@@ -197,7 +195,7 @@ public class UIThreadForm : Form
         }
 
         // Only one writer at a time: while one is open, further calls do nothing. FormClosed
-        // clears the field.
+        // clears the field, and the closed writer is disposed.
         if (letterWriteForm is null)
         {
             letterWriteForm = new LetterWriteForm
@@ -205,7 +203,8 @@ public class UIThreadForm : Form
                 Owner = this
             };
             letterWriteForm.FormClosed += LetterWriteClosedEvent;
-            letterWriteForm.ShowDialog();
+            using (letterWriteForm)
+                letterWriteForm.ShowDialog();
 
             return;
         }
