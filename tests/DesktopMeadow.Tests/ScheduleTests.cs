@@ -46,7 +46,7 @@ public class ScheduleTests
     public void AnHourSleptThroughMovesOnToTheNextSlotAfterNow()
     {
         int next = Scheduler.NextMailDeliveryIndexForHour(DateTime.Now.Hour);
-        var poll = new SchedulePoll { tasksData = new SchedulePoll.Tasks { nextScheduledDeliveryIndex = (next + 5) % 7 } };
+        var poll = new SchedulePoll { tasksData = new SchedulePoll.Tasks { nextScheduledDeliveryIndex = (next + 5) % Scheduler.scheduledDeliveries.Length } };
 
         poll.UpdateDuties();
 
