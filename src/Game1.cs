@@ -109,13 +109,13 @@ namespace DesktopMeadow {
 			mailboxVisual.DeliverNewLetter();
 
 			//start letter - only place one if this is your first time opening the app
-			if (!saveData.Check<bool>("hgfl_B")) {
+			if (!saveData.Check<bool>(SaveData.HasGottenFirstLetter)) {
 				mailboxVisual.DeliverNewLetter();
 			}
 
-			if (!saveData.Check<bool>("hsfrw_B")) {
+			if (!saveData.Check<bool>(SaveData.HasShownFirstRunWindow)) {
 				ExtraForms.ShowFirstRunWindow();
-				saveData.Set<bool>("hsfrw_B", true);
+				saveData.Set<bool>(SaveData.HasShownFirstRunWindow, true);
 				saveData.WriteDataToFile();
 			}
 
@@ -128,20 +128,20 @@ namespace DesktopMeadow {
 			font = Content.Load<SpriteFont>("Arial");
 
 			//load default resource pack
-			if (saveData.Check<string>("llrp_S") == "") {
-				saveData.Set<string>("llrp_S", defaultPackPath); //default pack
+			if (saveData.Check<string>(SaveData.LastLoadedResourcePack) == "") {
+				saveData.Set<string>(SaveData.LastLoadedResourcePack, defaultPackPath); //default pack
 			}
 
 			//can crash when custom resource pack does not exist
 			try {
-				resourcePackLoader.LoadResourcePack(saveData.Check<string>("llrp_S"));
+				resourcePackLoader.LoadResourcePack(saveData.Check<string>(SaveData.LastLoadedResourcePack));
 			} catch {
 				//try to fallback onto default pack
 				//if default pack has been deleted or removed, reinstate it 
-				saveData.Set<string>("llrp_S", defaultPackPath); //default pack
+				saveData.Set<string>(SaveData.LastLoadedResourcePack, defaultPackPath); //default pack
 				try {
 					File.Copy(defaultPackEmbedded, defaultPackPath, true);
-					resourcePackLoader.LoadResourcePack(saveData.Check<string>("llrp_S"));
+					resourcePackLoader.LoadResourcePack(saveData.Check<string>(SaveData.LastLoadedResourcePack));
 				} catch {
 					PlatformSpecifics.XPF.Alert.ShowTerminalError(
 						"Critical Error - Can't Find or Read Resource Pack",
@@ -238,7 +238,7 @@ namespace DesktopMeadow {
 				//window stuffs -> spawn a bird
 				if (timeSinceStart > birdTimer && Windows.openWindows.Count > 0) {
 					birdTimer =
-						timeSinceStart + Progression.GetNextTimeToBird((int)SaveData.CheckVal<long>("udr_I"));
+						timeSinceStart + Progression.GetNextTimeToBird((int)SaveData.CheckVal<long>(SaveData.UniqueDaysRun));
 
 					// Only the frontmost few windows get birds, and a bird goes to the first one
 					// starting left of the monitor's right edge.

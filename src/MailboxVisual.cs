@@ -193,9 +193,9 @@ internal class MailboxVisual
 
 		// The very first read shows a fixed welcome letter, recorded in save data so it appears
 		// once, instead of fetching one.
-		if (!SaveData.CheckVal<bool>("hgfl_B"))
+		if (!SaveData.CheckVal<bool>(SaveData.HasGottenFirstLetter))
 		{
-			SaveData.SetVal<bool>("hgfl_B", true);
+			SaveData.SetVal<bool>(SaveData.HasGottenFirstLetter, true);
 			// A separate thread, because ShowLetter blocks its caller until the modal letter
 			// closes, and this runs from Draw.
 			new System.Threading.Thread(() =>
