@@ -38,7 +38,7 @@ namespace DesktopMeadow {
 		ResourcePackLoader resourcePackLoader;
 
 		AmbientBird[] birdPool = new AmbientBird[8];
-		float birdTimer = 24;
+		float birdTimer = Scheduler.firstTimeToBird;
 
 		public static string defaultPackEmbedded = Paths.GetPathToFileInAssembly("Resource Packs\\Default - Do Not Touch.zip");
 		public static string defaultPackPath = Paths.GetPathToAppData("DefaultPack.zip");
@@ -100,8 +100,8 @@ namespace DesktopMeadow {
 			// Mailbox sits 80 pixels left of the bottom-right corner; the bird perches 54 (12*4.5)
 			// above it.
 			Vector2 mailboxPos = res - Vector2.UnitX * 80;
-			Vector2 mailbirdPos = mailboxPos - Vector2.UnitY * 12 * 4.5f;
-			Vector2 mailbirdDestinationPos = res - Vector2.UnitY * 12 * 4.5f * 3 + Vector2.UnitX * 16 * 12;
+			Vector2 mailbirdPos = mailboxPos - Vector2.UnitY * mailboxSize * MailboxVisual.mailboxScale;
+			Vector2 mailbirdDestinationPos = res - Vector2.UnitY * mailboxSize * MailboxVisual.mailboxScale * 3 + Vector2.UnitX * 16 * 12;
 
 			mailboxVisual = new MailboxVisual(mailboxPos, mailbirdPos, mailbirdDestinationPos);
 
@@ -452,11 +452,11 @@ namespace DesktopMeadow {
 		}
 
 		Rectangle GetNature(int index) {
-			return new Rectangle(index * 25, 0, 25, 25);
+			return new Rectangle(index * natureSize, 0, natureSize, natureSize);
 		}
 
 		Rectangle GetAnimal(int index) {
-			return new Rectangle(index * 32, natureSize, 32, 32);
+			return new Rectangle(index * animalSize, natureSize, animalSize, animalSize);
 		}
 
 		Rectangle GetBirb(int index, bool flying, float birbStartTime, float gameTime) {
@@ -471,7 +471,7 @@ namespace DesktopMeadow {
 
 			// Bird rows start at y 57, one 12-pixel row per sprite index; frame 3 is the perched
 			// pose.
-			return new Rectangle(frame * 12, 57 + 12 * (index), 12, 12);
+			return new Rectangle(frame * birbSize, 57 + birbSize * index, birbSize, birbSize);
 		}
 
 		Rectangle GetMailBirb(bool flying, float gameTime) {
@@ -482,10 +482,10 @@ namespace DesktopMeadow {
 				frame = animIndicesPingPong[(int)((gameTime * speed) % 4)];
 			}
 
-			int x = 48 + frame * 12;
+			int x = 48 + frame * birbSize;
 			int y = 57;
 
-			return new Rectangle(x, y, 12, 12);
+			return new Rectangle(x, y, birbSize, birbSize);
 		}
 
 		Rectangle GetMailBox(bool hasMail = false) {
@@ -494,7 +494,7 @@ namespace DesktopMeadow {
 			int x = 48 + xOffset;
 			int y = 81;
 
-			return new Rectangle(x, y, 12, 12);
+			return new Rectangle(x, y, mailboxSize, mailboxSize);
 		}
 	}
 }
