@@ -126,7 +126,7 @@ namespace DesktopMeadow
 
             updateTaskThreadTimer = new System.Threading.Timer(x =>
             {
-                new Action(UpdateDuties)();
+                UpdateDuties();
             }, null, TimeSpan.Zero, TimeSpan.FromSeconds(Scheduler.dutiesThreadUpdateInterval));
 
             //this way I can check the main thread better in the process monitor

@@ -242,7 +242,7 @@ namespace DesktopMeadow {
 
 					// Only the frontmost few windows get birds, and a bird goes to the first one
 					// starting left of the monitor's right edge.
-					int maxIters = (int)Math.Min(maxBirdWindowZ, Windows.openWindows.Count);
+					int maxIters = Math.Min(maxBirdWindowZ, Windows.openWindows.Count);
 					for (int i = 0; i < maxIters; i++) {
 						if (Windows.openWindows[i].x < monitorArea.Width) {
 							CreateAmbientBird(timeSinceStart, Windows.openWindows[i].XPFHandle);
@@ -260,7 +260,7 @@ namespace DesktopMeadow {
 					}
 				}
 
-				mailboxVisual.Update(gameTime.ElapsedGameTime.Ticks / (float)TimeSpan.TicksPerSecond);
+				mailboxVisual.Update(deltaTime);
 				base.Update(gameTime);
 			}
 		}

@@ -41,10 +41,7 @@ namespace DesktopMeadow
 
         public SaveData()
         {
-            //singleton
-            object saveTemp = instance;
-            // The previous instance is kept in saveTemp but never used, so a new SaveData simply
-            // replaces the old one.
+            //singleton: a new SaveData simply replaces the old one.
             instance = this;
 
 

@@ -55,7 +55,7 @@ public class FullMonitorOverlayGame : OverlayGame
 
     protected override void Update(GameTime gameTime)
     {
-        ((Form)Form.FromHandle(Window.Handle)).Size = GetMonitorArea().Size;
+        Form.FromHandle(Window.Handle).Size = GetMonitorArea().Size;
         base.Update(gameTime);
     }
 

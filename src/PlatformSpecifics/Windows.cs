@@ -138,8 +138,7 @@ namespace DesktopMeadow.PlatformSpecifics
                         int h = structData.Bottom - structData.Top;
 
 
-                        IntPtr handle = hwnd;
-                        var newElement = new XPFWindow(handle, x, y, w, h);
+                        var newElement = new XPFWindow(hwnd, x, y, w, h);
 
 
 
@@ -149,7 +148,7 @@ namespace DesktopMeadow.PlatformSpecifics
                             BG_openWindows.Add(newElement);
                             // Add throws on a duplicate handle. A handle seen both top level and
                             // as a child would throw here.
-                            BG_openWindowsLookup.Add(handle, BG_openWindows.Count - 1);
+                            BG_openWindowsLookup.Add(hwnd, BG_openWindows.Count - 1);
                             windowsDebugOnscreen++;
                         }
                     }
@@ -168,8 +167,7 @@ namespace DesktopMeadow.PlatformSpecifics
                             int _h = structData.Bottom - structData.Top;
 
 
-                            IntPtr _handle = _cHwnd;
-                            var _newElement = new XPFWindow(_handle, _x, _y, _w, _h);
+                            var _newElement = new XPFWindow(_cHwnd, _x, _y, _w, _h);
 
 
 
@@ -177,7 +175,7 @@ namespace DesktopMeadow.PlatformSpecifics
                             if (structData.Bottom - structData.Top > 2)
                             {
                                 BG_openWindows.Add(_newElement);
-                                BG_openWindowsLookup.Add(_handle, BG_openWindows.Count - 1);
+                                BG_openWindowsLookup.Add(_cHwnd, BG_openWindows.Count - 1);
                                 windowsDebugOnscreen++;
                             }
                         }
@@ -197,7 +195,7 @@ namespace DesktopMeadow.PlatformSpecifics
         private static bool IsAppWindow(IntPtr hWnd, bool skipAppFrameHost)
         {
             // Style index -16 selects the window style; every bit in the mask must be set.
-            if (((long)DeepWindows.User32.GetWindowLong(hWnd, -16) & (long)281018368) != 281018368)
+            if ((DeepWindows.User32.GetWindowLong(hWnd, -16) & 281018368) != 281018368)
                 return false;
 
             if (!IsAltTabWindow(hWnd, skipAppFrameHost))
