@@ -289,7 +289,7 @@ namespace DesktopMeadow {
 
 			float drawElapsedTime = (float)gameTime.TotalGameTime.TotalSeconds;
 			// Wrapped to one sine period so the angle keeps float precision over long run times.
-			float drawTimeMod6Pi = (float)(drawElapsedTime % (2*Math.PI));
+			float drawTimeMod2Pi = (float)(drawElapsedTime % (2*Math.PI));
 
 			{
 				int baseBedWidthWide = 450;
@@ -351,7 +351,7 @@ namespace DesktopMeadow {
 
 						// Sway of up to 0.349 radians (20 degrees); offset by x so neighbouring
 						// plants move out of phase.
-						float angle = (float)Math.Sin(drawTimeMod6Pi + (pos - windowRect.Left) + randVal) * 0.349066f;
+						float angle = (float)Math.Sin(drawTimeMod2Pi + (pos - windowRect.Left) + randVal) * 0.349066f;
 
 						spriteBatch.Draw(
 							resourcePackLoader.natureSpritesheet,

@@ -46,9 +46,9 @@ public class ExtraForms
         dummyFormMainThread.BringToFront();
         dummyFormMainThread.TopMost = true;
 
-        string thisExeDir = PlatformSpecifics.XPF.Paths.GetPathToFileInAssembly("FormContent") + Path.DirectorySeparatorChar;
+        string formContentDir = PlatformSpecifics.XPF.Paths.GetPathToFileInAssembly("FormContent") + Path.DirectorySeparatorChar;
 
-        string firstRunImagePath = thisExeDir + "FirstWindowScrollable4_NewMenu.png";
+        string firstRunImagePath = formContentDir + "FirstWindowScrollable4_NewMenu.png";
         if (File.Exists(firstRunImagePath))
         {
             firstRunImage = Image.FromFile(firstRunImagePath);
@@ -56,7 +56,7 @@ public class ExtraForms
         else
         {
             firstRunImagePath = null;
-            MessageBox.Show(dummyFormMainThread, "Couldn't find image FirstWindowScrollable4_NewMenu at "+thisExeDir+"\n Reverting to a solid color!", "Failed to locate asset", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            MessageBox.Show(dummyFormMainThread, "Couldn't find image FirstWindowScrollable4_NewMenu at "+formContentDir+"\n Reverting to a solid color!", "Failed to locate asset", MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
 
         // Windows Forms dialogs need an STA thread. IsBackground lets the process exit without
@@ -334,22 +334,22 @@ public class LetterWriteForm : Form
         textBox.BackColor = Color.FromArgb(219, 207, 177);
         Controls.Add(textBox);
 
-        Button oopsButton = new ();
-        oopsButton.Size = new(100, 100);
+        Button sendButton = new ();
+        sendButton.Size = new(100, 100);
         // Placed in the bottom-right corner of the client area and anchored there.
-        oopsButton.Location = new(ClientRectangle.Width - oopsButton.Width, ClientRectangle.Height - oopsButton.Height);
-        oopsButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
-        oopsButton.Text = "Send!";
-        oopsButton.BackColor = Color.FromArgb(109, 130, 107);
-        oopsButton.ForeColor = Color.White;
-        oopsButton.Font = ResourcePackLoader.instance.forms_letterFont!;
-        oopsButton.Click += OnSendPressed;
-        Controls.Add(oopsButton);
+        sendButton.Location = new(ClientRectangle.Width - sendButton.Width, ClientRectangle.Height - sendButton.Height);
+        sendButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+        sendButton.Text = "Send!";
+        sendButton.BackColor = Color.FromArgb(109, 130, 107);
+        sendButton.ForeColor = Color.White;
+        sendButton.Font = ResourcePackLoader.instance.forms_letterFont!;
+        sendButton.Click += OnSendPressed;
+        Controls.Add(sendButton);
 
 
         var tt = new ToolTip();
         tt.IsBalloon = true;
-        tt.SetToolTip(oopsButton,$"Click this to send your message into someone else's meadow!");
+        tt.SetToolTip(sendButton,$"Click this to send your message into someone else's meadow!");
 
         // The text box fills the client area beneath the Send button, so it is sent back to keep
         // the button clickable.

@@ -135,8 +135,8 @@ namespace DesktopMeadow
 
                 // The family name must match the name stored inside the TTF, not the file name, or
                 // the FontFamily lookup fails.
-                FontFamily openDyslexic3 = new FontFamily(header.formsLetterFontFamilyName, formFonts);
-                forms_letterFont = new Font(openDyslexic3, letterSize);
+                FontFamily letterFontFamily = new FontFamily(header.formsLetterFontFamilyName, formFonts);
+                forms_letterFont = new Font(letterFontFamily, letterSize);
 
                 FlexibleMessageBox.FONT = forms_letterFont;
             }
