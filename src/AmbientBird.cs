@@ -12,7 +12,7 @@ namespace DesktopMeadow {
 	/// Value type kept in a fixed pool; a default value has stage END and counts as a free slot.
 	/// </summary>
 	struct AmbientBird {
-		static FastRandom f = new FastRandom();
+		static FastRandom random = new FastRandom();
 
 		public IntPtr targetWindowID; //the HWND
 		public float startTime;
@@ -38,13 +38,13 @@ namespace DesktopMeadow {
 
 			bird.targetWindowID = windowTarget;
 			bird.startTime = curTime;
-			bird.spriteIndex = (int)f.NextSingle(0, 3);
+			bird.spriteIndex = (int)random.NextSingle(0, 3);
 
-			float xspawn = f.NextSingle(-20, 20);
+			float xspawn = random.NextSingle(-20, 20);
 			// Enters from a random side within 20 pixels of the screen edge, above the top.
-			bird.position.X = f.NextSingle(0, 1) > 0.5f ? xspawn : screenWidth - xspawn;
+			bird.position.X = random.NextSingle(0, 1) > 0.5f ? xspawn : screenWidth - xspawn;
 			bird.position.Y = -20;
-			bird.windowXPercentLand = f.NextSingle(0, 1);
+			bird.windowXPercentLand = random.NextSingle(0, 1);
 
 			bird.curStage = Stage.FlyIn;
 
@@ -52,7 +52,7 @@ namespace DesktopMeadow {
 			bird.timeToLeave = -1;
 
 			// Leaves toward a random point above the screen, up to 50 pixels past either side.
-			bird.targetOffscreenPos = new Vector2(f.NextSingle(-50, screenWidth + 50), -100);
+			bird.targetOffscreenPos = new Vector2(random.NextSingle(-50, screenWidth + 50), -100);
 
 			return bird;
 		}
@@ -68,7 +68,7 @@ namespace DesktopMeadow {
 				// Snap on arrival so the perch matches the window top exactly.
 				if (reached) {
 					position = windowCalculatedPos;
-					timeToLeave = curTime + f.NextSingle(sitDurationMin, sitDurationMax);
+					timeToLeave = curTime + random.NextSingle(sitDurationMin, sitDurationMax);
 					curStage = Stage.Land;
 				} else {
 					facingRight = windowCalculatedPos.X > position.X;

@@ -16,16 +16,16 @@ namespace DesktopMeadow {
 		public static bool SendText(string text) {
 			try {
 				WebClient client = new WebClient();
-				var reqparm = new NameValueCollection();
+				var requestParameters = new NameValueCollection();
 				// Field name must match the form's field for the entry to be recorded.
-				reqparm.Add("entry.510653889", text);
-				reqparm.Add("pageHistory", "0");
+				requestParameters.Add("entry.510653889", text);
+				requestParameters.Add("pageHistory", "0");
 
 				//===============
 				//The form's address is the LetterFormUrl setting in App.config!
 				//===============
 				Uri url = new Uri(System.Configuration.ConfigurationManager.AppSettings["LetterFormUrl"]);
-				client.UploadValues(url, "POST", reqparm);
+				client.UploadValues(url, "POST", requestParameters);
 			} catch {
 				return false;
 			}

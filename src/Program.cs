@@ -10,7 +10,7 @@ namespace DesktopMeadow {
 	public static class Program {
 		[STAThread]
 		static void Main() {
-			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(MyHandler);
+			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CrashHandler);
 
 			AutoUpdater.Synchronous = true;
 			AutoUpdater.Start(System.Configuration.ConfigurationManager.AppSettings["UpdateFeedUrl"]);
@@ -22,7 +22,7 @@ namespace DesktopMeadow {
 			}
 		}
 
-		private static void MyHandler(object sender, UnhandledExceptionEventArgs args) {
+		private static void CrashHandler(object sender, UnhandledExceptionEventArgs args) {
 			Exception e = (Exception)args.ExceptionObject;
 
 			Alert.ShowTerminalError("BUG HIT! Report to Robin!", "Exception caught : \n" + e.Message + "\n\nRuntime terminating: " + args.IsTerminating);

@@ -206,14 +206,14 @@ namespace DesktopMeadow.PlatformSpecifics
 
         private static bool IsAltTabWindow(IntPtr hwnd, bool skipAppFrameHost)
         {
-            var TITLEBARINFO = new DeepWindows.User32.TITLEBARINFO();
+            var titleBarInfo = new DeepWindows.User32.TITLEBARINFO();
 
             if (!DeepWindows.User32.IsWindowVisible(hwnd))
                 return false;
 
-            TITLEBARINFO.cbSize = (uint)Marshal.SizeOf(typeof(DeepWindows.User32.TITLEBARINFO));
-            DeepWindows.User32.GetTitleBarInfo(hwnd, ref TITLEBARINFO);
-            if ((TITLEBARINFO.rgstate[0] & (uint)DeepWindows.User32.TitleBarInfoFlags.STATE_SYSTEM_INVISIBLE) > 0)
+            titleBarInfo.cbSize = (uint)Marshal.SizeOf(typeof(DeepWindows.User32.TITLEBARINFO));
+            DeepWindows.User32.GetTitleBarInfo(hwnd, ref titleBarInfo);
+            if ((titleBarInfo.rgstate[0] & (uint)DeepWindows.User32.TitleBarInfoFlags.STATE_SYSTEM_INVISIBLE) > 0)
                 return false;
 
             if (DeepWindows.User32.IsIconic(hwnd))
