@@ -3,10 +3,6 @@ using AutoUpdaterDotNET;
 using static DesktopMeadow.PlatformSpecifics.XPF;
 
 namespace DesktopMeadow {
-#if WINDOWS
-	using DesktopMeadow;
-	using PlatformSpecifics.XPF;
-#endif
 	public static class Program {
 		[STAThread]
 		static void Main() {
